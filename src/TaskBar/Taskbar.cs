@@ -239,9 +239,6 @@ namespace TaskBAR
 
     }
 
-    public delegate void TaskClicked(object sender, TaskEventArgs e);
-	public delegate void TaskHoover(object sender, TaskEventArgs e);
-
 	/// <summary>
 	/// TaskIdx is a task row, or -1 when no task is under the pointer.
 	/// </summary>
