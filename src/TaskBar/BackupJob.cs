@@ -39,7 +39,7 @@ namespace TaskBAR
 
             // Archive paths are built by plain concatenation of outputPath and outputFile, so the
             // separator must be here.
-            if (!outputPath.EndsWith("\\")) outputPath += "\\";
+            if (!outputPath.EndsWith(Path.DirectorySeparatorChar.ToString())) outputPath += Path.DirectorySeparatorChar;
 
             outputFile = CreateOutputFileName();
             preparedFiles = new List<BackupFileInfo>();

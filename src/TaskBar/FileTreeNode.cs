@@ -68,7 +68,7 @@ namespace TaskBAR
 				// Nodes under the unknown-root caption carry that caption as a path prefix, which
 				// is stripped before checking the disk.
 				if (path.StartsWith(frmMain.UNKNOWN_NODE_CAPTION)) {
-					path = path.Remove(0, frmMain.UNKNOWN_NODE_CAPTION.Length).TrimStart(new char[] {'\\'});
+					path = path.Remove(0, frmMain.UNKNOWN_NODE_CAPTION.Length + 1);
 				}
 
 				if (isDirectory)
@@ -240,8 +240,8 @@ namespace TaskBAR
 				while (node.Parent != null) {  // climb back up the path
 					node = (FileTreeNode)node.Parent;
 					// The empty check keeps an empty root caption from producing a leading
-					// backslash.
-					path = node.Text + (path==""?"":"\\") + path;
+					// separator.
+					path = node.Text + (path==""?"":Path.DirectorySeparatorChar.ToString()) + path;
 				}
 
 				return path;

@@ -1353,9 +1353,9 @@ namespace TaskBAR
 			foreach(FileTreeNode node in tnc)
 			{
 				bool isExactFileMatch = fileName.ToLower() == node.Text.ToLower();
-				// The trailing backslash stops a root such as "C:\data" from matching
+				// The trailing separator stops a root such as "C:\data" from matching
 				// "C:\data2\x.txt".
-				bool isStartOfDir = fileName.ToLower().StartsWith(node.Text.ToLower() + "\\");
+				bool isStartOfDir = fileName.ToLower().StartsWith(node.Text.ToLower() + Path.DirectorySeparatorChar);
 				if(isExactFileMatch || isStartOfDir || node.IsUnknownRoot)
 				{
 					// A node without children only counts as a hit if the whole remaining name
@@ -1380,7 +1380,7 @@ namespace TaskBAR
 				}
 				else
 				{
-					if(fileName.IndexOf("\\") == -1 && node.Nodes.Count == 0 && fileName.ToLower() == node.Text.ToLower())
+					if(fileName.IndexOf(Path.DirectorySeparatorChar) == -1 && node.Nodes.Count == 0 && fileName.ToLower() == node.Text.ToLower())
 					{
 						return node;
 					}
@@ -1458,7 +1458,7 @@ namespace TaskBAR
 				tnc = GetUnknownRootNode().Nodes;
 
 			// Detect new subdir and call recursively
-			int idx = relPath.IndexOf('\\');
+			int idx = relPath.IndexOf(Path.DirectorySeparatorChar);
 			if(idx != -1 && !forceUnknown)
 			{
 				// Directory names are lowercased before both lookup and creation, so the
@@ -1535,10 +1535,10 @@ namespace TaskBAR
 		private string GetAppDir()
 		{
 			string s = Application.ExecutablePath;
-			int idx = s.LastIndexOf("\\");
+			int idx = s.LastIndexOf(Path.DirectorySeparatorChar);
 			if(idx != -1)
 				s = s.Substring(0, idx);
-			return s + "\\";
+			return s + Path.DirectorySeparatorChar;
 		}
 
 		private void CreateEmptyCatalogue()
@@ -1612,9 +1612,9 @@ namespace TaskBAR
 				CatalogFile cf = new CatalogFile();
 				cf.basePath = parts[0];
 				// A catalog line is basePath|relPath|archive|archive... SaveTreeNode writes
-				// relPath with a leading backslash, and that is trimmed here. Empty history fields
-				// are skipped.
-				cf.relPath = parts[1].TrimStart(new char[1] {'\\'});
+				// relPath with a leading separator, and exactly that one is cut here, so the full
+				// path of an unknown-root entry keeps its own. Empty history fields are skipped.
+				cf.relPath = parts[1].Length > 0 && parts[1][0] == Path.DirectorySeparatorChar ? parts[1].Substring(1) : parts[1];
 				for(int i=2; i<parts.Length; i++)
 					if(parts[i] != "")
 						cf.historyList.Add(parts[i]);
@@ -1655,9 +1655,9 @@ namespace TaskBAR
 				// Only leaves are written, as one line each with the full relative path. A
 				// directory node with no children leaves no line.
 				if(node.Nodes.Count == 0)
-					tw.WriteLine(basePath + "|" + relPath + "\\" + node.Text + node.SerializeHistory());
+					tw.WriteLine(basePath + "|" + relPath + Path.DirectorySeparatorChar + node.Text + node.SerializeHistory());
 				else
-					SaveTreeNode(tw, node.Nodes, basePath, relPath + "\\" + node.Text);
+					SaveTreeNode(tw, node.Nodes, basePath, relPath + Path.DirectorySeparatorChar + node.Text);
 			}
 		}
 
@@ -1741,7 +1741,7 @@ namespace TaskBAR
 					if(absFileName.StartsWith(UNKNOWN_NODE_CAPTION))
 					{
 						// No base path stored, try to find it
-						absFileName = absFileName.Remove(0, UNKNOWN_NODE_CAPTION.Length).TrimStart(new char[1] { '\\' }); 
+						absFileName = absFileName.Remove(0, UNKNOWN_NODE_CAPTION.Length + 1); 
 					}
 					if(File.Exists(absFileName))
 					{
@@ -1809,6 +1809,9 @@ namespace TaskBAR
 			// Get zip files in backup location
 			DirectoryInfo di = new DirectoryInfo(tp);
 			FileInfo[] archives = di.GetFiles("*.zip");
+			// Archive names are tick counts, so name order is backup order; GetFiles does not sort
+			// on every file system.
+			Array.Sort(archives, delegate(FileInfo a, FileInfo b) { return string.CompareOrdinal(a.Name, b.Name); });
 
 			// Iterate through archives
 			int n=0; // archive count
@@ -1870,7 +1873,7 @@ namespace TaskBAR
 							if(file.ToLower().StartsWith(basePath.ToLower()))
 							{
 								cf.basePath = basePath;
-								cf.relPath = file.Remove(0, basePath.Length).TrimStart(new char[1] {'\\'});
+								cf.relPath = file.Remove(0, basePath.Length).TrimStart(new char[1] {Path.DirectorySeparatorChar});
 								baseFound = true;
 								break;
 							}
@@ -1888,7 +1891,7 @@ namespace TaskBAR
 						foreach(CatalogFile tmpCatalogEntry in catalog)
 						{
 							// Matches ignore case. An archive is added to an existing entry in the
-							// order GetFiles returned the archives.
+							// order of the archive names.
 							if(tmpCatalogEntry.basePath.ToLower() == cf.basePath.ToLower() && tmpCatalogEntry.relPath.ToLower() == cf.relPath.ToLower())
 							{
 								tmpCatalogEntry.historyList.Add(archiveName);
@@ -2172,7 +2175,7 @@ namespace TaskBAR
 			{
 				sourceDir = absPath;
 				// Strip name
-				sourceDir = sourceDir.Remove(sourceDir.Length - name.Length, name.Length).TrimEnd(new Char[] {'\\'});
+				sourceDir = sourceDir.Remove(sourceDir.Length - name.Length, name.Length).TrimEnd(new Char[] {Path.DirectorySeparatorChar});
 			}
 			string[] versions = ftn == null ? null : ftn.IsDirectory ? null : ftn.AllVersions;
 			TaskBAR.Forms.frmRestore frm = new TaskBAR.Forms.frmRestore(info, fileCount, versions, version, sourceDir);
@@ -2214,7 +2217,7 @@ namespace TaskBAR
 						if(tmpName.StartsWith(UNKNOWN_NODE_CAPTION))
 						{
 							// Node in root dir "unknown/", must remove "unknown" element
-							tmpName = tmpName.Remove(0, UNKNOWN_NODE_CAPTION.Length).TrimStart(new char[1] { '\\' });
+							tmpName = tmpName.Remove(0, UNKNOWN_NODE_CAPTION.Length + 1);
 						}
 
 						// Calculate destination path (path handling is tricky!)
@@ -2385,7 +2388,7 @@ namespace TaskBAR
 				if(tmpName.StartsWith(UNKNOWN_NODE_CAPTION))
 				{
 					// Node in root dir "unknown/", must remove "unknown" element
-					tmpName = tmpName.Remove(0, UNKNOWN_NODE_CAPTION.Length).TrimStart(new char[1] { '\\' });
+					tmpName = tmpName.Remove(0, UNKNOWN_NODE_CAPTION.Length + 1);
 				}
 
 				// Calculate temporary file name
@@ -2586,7 +2589,7 @@ namespace TaskBAR
 							if(tmpFTN.Text.ToLower().StartsWith(settingPath.ToLower()))
 							{
 								// Found matching node, move it to the new root
-								string relPath = tmpFTN.Text.Remove(0, settingPath.Length).TrimStart(new char[1] { '\\' });
+								string relPath = tmpFTN.Text.Remove(0, settingPath.Length).TrimStart(new char[1] { Path.DirectorySeparatorChar });
 								// Entries kept under the unknown root whose full path starts with
 								// the new root are moved under it with their relative path. They
 								// are removed only after the loop, so the collection is not

@@ -71,7 +71,7 @@ namespace TaskBAR.Forms
 		/// </summary>
 		public string DestinationDir
 		{
-			get { return lblDestination.Text.TrimEnd( '\\' ); }
+			get { return lblDestination.Text.TrimEnd( Path.DirectorySeparatorChar ); }
 		}
 
 		/// <summary>
