@@ -54,7 +54,7 @@ namespace TaskBAR
 				if(disk["VolumeName"]!=null && disk["VolumeName"].ToString().ToLower() == name.ToLower())
 				{
 					if(disk["Name"]!=null)
-						return disk["Name"].ToString() + "\\";
+						return disk["Name"].ToString() + Path.DirectorySeparatorChar;
 					else
 						return "";
 				}
