@@ -1,3 +1,4 @@
+using System;
 using System.Diagnostics;
 
 namespace TaskBAR
@@ -8,8 +9,8 @@ namespace TaskBAR
 	public class ShellHelper
 	{
 		/// <summary>
-		/// Runs the shell verb (such as "open" or "openas") on the file. Throws Win32Exception when
-		/// the shell cannot run it or the user cancels its dialog.
+		/// Runs the shell verb (such as "open" or "openas") on the file or address. Throws
+		/// Win32Exception when the shell cannot run it or the user cancels its dialog.
 		/// </summary>
 		public static void ShellExecuteEx(string file, string verb)
 		{
@@ -17,6 +18,13 @@ namespace TaskBAR
 			info.Verb = verb;
 			info.UseShellExecute = true;
 			info.ErrorDialog = true;
+			if(Environment.OSVersion.Platform == PlatformID.Unix)
+			{
+				// Mono's shell execute does not reach the desktop's opener on every machine, so it
+				// is started itself; it knows no verbs.
+				info = new ProcessStartInfo("xdg-open", "\"" + file + "\"");
+				info.UseShellExecute = false;
+			}
 			Process.Start(info);
 		}
 	}

@@ -3160,11 +3160,7 @@ namespace TaskBAR
 		private void mnuHelpLink_Click(object sender, System.EventArgs e)
 		{
 			string url = "http://project.example";
-			System.Diagnostics.Process p = new System.Diagnostics.Process();
-			p.StartInfo.FileName = url;
-			p.StartInfo.Verb = "open";
-			p.StartInfo.UseShellExecute = true;
-			p.Start();
+			ShellHelper.ShellExecuteEx(url, "open");
 		}
 
 		private void mnuCtxRestoreVersion_Click(object sender, System.EventArgs e)
