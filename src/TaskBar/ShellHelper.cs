@@ -14,16 +14,20 @@ namespace TaskBAR
 		/// </summary>
 		public static void ShellExecuteEx(string file, string verb)
 		{
-			ProcessStartInfo info = new ProcessStartInfo(file);
-			info.Verb = verb;
-			info.UseShellExecute = true;
-			info.ErrorDialog = true;
+			ProcessStartInfo info;
 			if(Environment.OSVersion.Platform == PlatformID.Unix)
 			{
 				// Mono's shell execute does not reach the desktop's opener on every machine, so it
 				// is started itself; it knows no verbs.
 				info = new ProcessStartInfo("xdg-open", "\"" + file + "\"");
 				info.UseShellExecute = false;
+			}
+			else
+			{
+				info = new ProcessStartInfo(file);
+				info.Verb = verb;
+				info.UseShellExecute = true;
+				info.ErrorDialog = true;
 			}
 			Process.Start(info);
 		}
