@@ -544,6 +544,7 @@ namespace TaskBAR {
 
             // encryption
             defaultKeyFile = "";
+            lastKeyFile = "";
             keyUseMediaName = false;
             keyMediaName = "";
             keyPromptIfMissing = true;

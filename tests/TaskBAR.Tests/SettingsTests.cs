@@ -49,6 +49,18 @@ namespace TaskBAR.Tests
 		}
 
 		[Fact]
+		public void SetWithoutLastKeyFileLeavesItEmptyForLoadKeyFromFile()
+		{
+			string file = Path.Combine(NewFolder(), "set.xml");
+			File.WriteAllText(file, "<TaskBAR></TaskBAR>");
+			Settings.Instance.LastKeyFile = "/keys/other.key";
+
+			Settings.Instance.Load(file);
+
+			Assert.Equal("", Settings.Instance.LastKeyFile);
+		}
+
+		[Fact]
 		public void EncryptionSettingsOkStoresKeyFileAndNewBehaviourOrder()
 		{
 			Settings.Instance.BehaviourDec = new int[] { 1, 2, 3, 4 };
