@@ -185,5 +185,52 @@ namespace TaskBAR.Tests
 			Assert.Equal(2, File.ReadAllLines(Settings.Instance.CatalogName).Length);
 			frm.Dispose();
 		}
+
+		[Fact]
+		public void FilterLeavesOutExcludedExtensionsAndExcludedFilesCaseAside()
+		{
+			frmMain frm = new frmMain();
+			typeof(frmMain).GetField("currentBackupJob", BindingFlags.NonPublic | BindingFlags.Instance)
+				.SetValue(frm, new BackupJob(Settings.Instance.Target, false, new Key(), true));
+			string kept = Path.Combine(source, "c.txt");
+			File.WriteAllText(kept, "kept");
+			Settings.Instance.ExcludedExtensions = "log;bin;";
+			Settings.Instance.ExcludedFiles.Clear();
+			Settings.Instance.ExcludedFiles.Add(Path.Combine(source, "A.TXT"));
+
+			Assert.False((bool)Call(frm, "CheckFilter", new FileInfo(Path.Combine(source, "sub", "b.bin"))));
+			Assert.False((bool)Call(frm, "CheckFilter", new FileInfo(Path.Combine(source, "a.txt"))));
+			Assert.True((bool)Call(frm, "CheckFilter", new FileInfo(kept)));
+			Settings.Instance.ExcludedExtensions = "";
+			Settings.Instance.ExcludedFiles.Clear();
+			frm.Dispose();
+		}
+
+		[Fact]
+		public void UndoDeletesTheArchiveAndTakesOnlyItsVersionOutOfTheCatalog()
+		{
+			Settings.Instance.PathList.Clear();
+			Settings.Instance.PathList.Add(source);
+			File.WriteAllText(Settings.Instance.CatalogName, "");
+			frmMain frm = new frmMain();
+			Call(frm, "CommandDeleteCatalog", false);
+			BackupJob first = Backup(new Key(), false);
+			BackupJob second = Backup(new Key(), false);
+			foreach(BackupJob job in new[] { first, second })
+				foreach(BackupFileInfo bfi in job.PreparedFiles)
+					Call(frm, "UpdateFileInCatalog", bfi.FI, bfi.ArchiveName);
+
+			Call(frm, "CommandUndoBackup", second.TransactionLog, true);
+
+			Assert.False(File.Exists(Archive(second)));
+			Assert.True(File.Exists(Archive(first)));
+			foreach(string file in SourceFiles())
+			{
+				FileTreeNode node = (FileTreeNode)Call(frm, "FileInCatalog", new FileInfo(file));
+				Assert.Single(node.HistoryList);
+				Assert.Equal(first.PreparedFiles[0].ArchiveName, node.GetVersion(0).Archive);
+			}
+			frm.Dispose();
+		}
 	}
 }
