@@ -153,6 +153,16 @@ namespace TaskBAR.Tests
 			return m.Invoke(frm, args);
 		}
 
+		private frmMain MainWithEmptyCatalogOfSource()
+		{
+			Settings.Instance.PathList.Clear();
+			Settings.Instance.PathList.Add(source);
+			File.WriteAllText(Settings.Instance.CatalogName, "");
+			frmMain frm = new frmMain();
+			Call(frm, "CommandDeleteCatalog", false);
+			return frm;
+		}
+
 		[Fact]
 		public void CatalogKeepsSecondVersionOnOneNodeAcrossSaveAndLoad()
 		{
@@ -161,11 +171,7 @@ namespace TaskBAR.Tests
 			string outsideFile = Path.Combine(dir, "single.txt");
 			File.WriteAllText(outsideFile, "single");
 			FileInfo outside = new FileInfo(outsideFile);
-			Settings.Instance.PathList.Clear();
-			Settings.Instance.PathList.Add(source);
-			File.WriteAllText(Settings.Instance.CatalogName, "");
-			frmMain frm = new frmMain();
-			Call(frm, "CommandDeleteCatalog", false);
+			frmMain frm = MainWithEmptyCatalogOfSource();
 			foreach(string archive in new[] { "100.zip", "200.zip" })
 			{
 				Call(frm, "UpdateFileInCatalog", inPath, archive);
@@ -209,11 +215,7 @@ namespace TaskBAR.Tests
 		[Fact]
 		public void UndoDeletesTheArchiveAndTakesOnlyItsVersionOutOfTheCatalog()
 		{
-			Settings.Instance.PathList.Clear();
-			Settings.Instance.PathList.Add(source);
-			File.WriteAllText(Settings.Instance.CatalogName, "");
-			frmMain frm = new frmMain();
-			Call(frm, "CommandDeleteCatalog", false);
+			frmMain frm = MainWithEmptyCatalogOfSource();
 			BackupJob first = Backup(new Key(), false);
 			BackupJob second = Backup(new Key(), false);
 			foreach(BackupJob job in new[] { first, second })
