@@ -202,12 +202,15 @@ namespace TaskBAR
 						key = currentKey;
 						break;
 						//======================================
-						// Since we do not want 'else' in decryption, we check
-						// for the ShowError behaviour explicitly here.
 					case ShowError:
 						throw new MissingKeyException();
 				}
 				nextBehaviour++;
+			}
+			else
+			{
+				// No behaviour gave a key, as in decryption.
+				throw new MissingKeyException();
 			}
 		}
 	

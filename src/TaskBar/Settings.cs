@@ -414,6 +414,10 @@ namespace TaskBAR {
              */
             newNode = xmlDoc.CreateElement("Encryption");
 
+            subNode = xmlDoc.CreateElement("Enabled");
+            subNode.InnerText = enableEncryption.ToString();
+            newNode.AppendChild(subNode);
+
             subNode = xmlDoc.CreateElement("DefaultKeyFile");
             subNode.InnerText = defaultKeyFile;
             newNode.AppendChild(subNode);
@@ -723,8 +727,6 @@ namespace TaskBAR {
 
                             // run through node
                             foreach(XmlNode item in subNode.ChildNodes) {
-                                // Save never writes an Enabled element, so this value only comes
-                                // from files written elsewhere.
                                 if (item.Name == "Enabled")
                                     enableEncryption = bool.Parse(item.InnerText);
                                 if (item.Name == "DefaultKeyFile")

@@ -135,8 +135,8 @@ namespace TaskBAR
 				int selTask = GetSelectedTask(e.X, e.Y);
 		
 				// A click counts only when the button is released over the same task it was
-				// pressed on.
-				if(selTask == mouseDownItem)
+				// pressed on, and not over empty space or a disabled task (-1).
+				if(selTask == mouseDownItem && selTask != -1)
 				{
 					mouseDownItem = -1;
 

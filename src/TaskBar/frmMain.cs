@@ -1359,12 +1359,13 @@ namespace TaskBAR
 				if(isExactFileMatch || isStartOfDir || node.IsUnknownRoot)
 				{
 					// A node without children only counts as a hit if the whole remaining name
-					// matches. A prefix match on a leaf returns null.
+					// matches. A prefix match on a leaf returns null; an empty unknown root is
+					// passed over.
 					if(node.Nodes.Count == 0)
 					{
 						if(isExactFileMatch)
 							return node;
-						else
+						else if(!node.IsUnknownRoot)
 							return null;
 					}
 					else
@@ -1375,7 +1376,10 @@ namespace TaskBAR
 						// nothing is cut there.
 						if(!node.IsUnknownRoot)
 							fileName = fileName.Remove(0, node.Text.Length + 1);
-						return ScanNodeCollection(node.Nodes, fileName);
+						// A miss below the unknown root goes on with the roots after it.
+						FileTreeNode found = ScanNodeCollection(node.Nodes, fileName);
+						if(found != null || !node.IsUnknownRoot)
+							return found;
 					}
 				}
 				else
@@ -1543,7 +1547,8 @@ namespace TaskBAR
 
 		private void CreateEmptyCatalogue()
 		{
-			if(!File.Exists(Settings.Instance.CatalogName))
+			// An empty name stands for the default catalog, which LoadCatalogue may find missing.
+			if(Settings.Instance.CatalogName != "" && !File.Exists(Settings.Instance.CatalogName))
 			{
 				FileStream fs = File.Create(Settings.Instance.CatalogName);
 				fs.Close();

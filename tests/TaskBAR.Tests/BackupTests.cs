@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using TaskBAR;
 using TaskBAR.Forms;
@@ -116,6 +117,15 @@ namespace TaskBAR.Tests
 
 			Settings.Instance.BehaviourDec = new int[] { Behaviours.ShowError, 1, 2, 3 };
 			Assert.Throws<MissingKeyException>(() => new Decompressor(Archive(job), new Key(), true));
+
+			// A backup whose behaviours give no key ends with MissingKeyException, not in a loop.
+			Settings.Instance.KeyUseMediaName = false;
+			Settings.Instance.DefaultKeyFile = Path.Combine(dir, "missing.key");
+			Settings.Instance.BehaviourEnc = new int[] { Behaviours.LoadDefaultKey };
+			Behaviours behaviours = new Behaviours(new Key());
+			Task check = Task.Run(() => Assert.Throws<MissingKeyException>(() => behaviours.CheckEncryptionKey()));
+			Assert.True(check.Wait(10000));
+			Settings.Instance.BehaviourEnc = new int[] { 1, 6, 5, 2, 3, 4 };
 		}
 
 		[Fact]
@@ -189,6 +199,17 @@ namespace TaskBAR.Tests
 				Assert.Equal("200.zip", node.GetVersion(0).Archive);
 			}
 			Assert.Equal(2, File.ReadAllLines(Settings.Instance.CatalogName).Length);
+
+			// A path added now stands behind the unknown root, and its files are still found.
+			string later = Path.Combine(dir, "later");
+			Directory.CreateDirectory(later);
+			File.WriteAllText(Path.Combine(later, "c.txt"), "later");
+			FileInfo laterFile = new FileInfo(Path.Combine(later, "c.txt"));
+			Settings.Instance.PathList.Add(later);
+			Call(frm, "SynchronizePathList");
+			Call(frm, "UpdateFileInCatalog", laterFile, "100.zip");
+			Call(frm, "UpdateFileInCatalog", laterFile, "200.zip");
+			Assert.Equal(2, ((FileTreeNode)Call(frm, "FileInCatalog", laterFile)).HistoryList.Count);
 			frm.Dispose();
 		}
 

@@ -34,6 +34,7 @@ namespace TaskBAR.Tests
 			s.ExcludedExtensions = "log;";
 			s.HiddenFiles = true;
 			s.BehaviourDec = new int[] { 4, 1, 2, 3 };
+			s.EnableEncryption = false;
 			s.Save(Path.Combine(dir, "set.xml"));
 
 			s.Load(Path.Combine(dir, "set.xml"));
@@ -45,6 +46,7 @@ namespace TaskBAR.Tests
 			Assert.Equal("log;", s.ExcludedExtensions);
 			Assert.True(s.HiddenFiles);
 			Assert.Equal(new[] { 4, 1, 2, 3 }, s.BehaviourDec);
+			Assert.False(s.EnableEncryption);
 			Assert.Equal(s.CatalogName, new FileInfo(Path.Combine(dir, "set.brc")).FullName);
 		}
 
