@@ -33,7 +33,16 @@ namespace TaskBAR
 			fileStream = File.OpenRead(archivName);
 			// Look at header
 			Behaviours behave = new Behaviours(fileStream, key);
-			behave.CheckHeader();
+			try
+			{
+				behave.CheckHeader();
+			}
+			catch
+			{
+				// No Decompressor is returned to close the archive, so it is closed here.
+				fileStream.Close();
+				throw;
+			}
 			if (behave.IsEncrypted)
 			{
 				// The zip is read from memStream, so behave.Stream is no longer needed after this.
@@ -187,20 +196,26 @@ namespace TaskBAR
 			// Extract
 			Directory.CreateDirectory(destPath);
 			FileStream fstr = File.Create(destName);
-			Stream istr = zipFile.GetInputStream(entry);
-			int size = 2048;
-			byte[] buffer = new byte[2048];
-			// Copies in 2048-byte chunks until Read returns 0.
-			while (size > 0) 
+			try
 			{
-				size = istr.Read(buffer, 0, buffer.Length);
-				// append it
-				if (size > 0)
+				Stream istr = zipFile.GetInputStream(entry);
+				int size = 2048;
+				byte[] buffer = new byte[2048];
+				// Copies in 2048-byte chunks until Read returns 0.
+				while (size > 0) 
 				{
-					fstr.Write(buffer, 0, size);
+					size = istr.Read(buffer, 0, buffer.Length);
+					// append it
+					if (size > 0)
+					{
+						fstr.Write(buffer, 0, size);
+					}
 				}
 			}
-			fstr.Close();
+			finally
+			{
+				fstr.Close();
+			}
 			File.SetLastWriteTime(destName, fileDate);
 			FileAttributes fa = (FileAttributes)entry.ExternalFileAttributes;
 			if (leaveArchiveBit == false)

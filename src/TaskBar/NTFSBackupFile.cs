@@ -236,27 +236,36 @@ namespace TaskBAR{
 				// context must start as zero and be passed back unchanged on every call.
 				// BackupRead keeps its position in the stream there.
 				IntPtr context = IntPtr.Zero;
-				do
+				try
 				{
-					// With processSecurity true the output is the BackupRead stream format,
-					// holding data and security sections, not the plain file bytes. Only Restore
-					// or BackupWrite reads it back.
-					if (!BackupRead(
-						m_handle, 
-						p, 
-						(uint)buffer.Length, 
-						out bytesRead, 
-						false, 
-						true, 
-						ref context))
+					do
 					{
-						throw new Win32Exception();
+						// With processSecurity true the output is the BackupRead stream format,
+						// holding data and security sections, not the plain file bytes. Only Restore
+						// or BackupWrite reads it back.
+						if (!BackupRead(
+							m_handle, 
+							p, 
+							(uint)buffer.Length, 
+							out bytesRead, 
+							false, 
+							true, 
+							ref context))
+						{
+							throw new Win32Exception();
+						}
+						// A zero count marks the end. Writing zero bytes does nothing, and the loop
+						// then exits.
+						destination.Write(buffer, 0, (int)bytesRead);
 					}
-					// A zero count marks the end. Writing zero bytes does nothing, and the loop
-					// then exits.
-					destination.Write(buffer, 0, (int)bytesRead);
+					while (bytesRead != 0);
 				}
-				while (bytesRead != 0);
+				catch
+				{
+					// A failed read or write still frees the context before the error goes on.
+					BackupRead(IntPtr.Zero, null, 0, out bytesRead, true, true, ref context);
+					throw;
+				}
 
 				//free up context resources
 				if (!BackupRead(IntPtr.Zero, null, 0, out bytesRead, true, true, ref context))
@@ -286,20 +295,29 @@ namespace TaskBAR{
 				// context follows the same rule as in Backup: it starts at zero and is passed back
 				// unchanged.
 				IntPtr context = IntPtr.Zero;
-				do
+				try
 				{
-					// When the source is used up, one last BackupWrite with length 0 still runs
-					// before the loop ends.
-					bytesRead = (uint)source.Read(buffer, 0, buffer.Length);
-					// A partial write counts as failure just like a false return.
-					if (!BackupWrite(m_handle, pBuffer, bytesRead, out bytesWritten, false, true, ref context) 
-						|| bytesRead != bytesWritten)
+					do
 					{
-						//retrieve the last error and throw it
-						throw new Win32Exception();
+						// When the source is used up, one last BackupWrite with length 0 still runs
+						// before the loop ends.
+						bytesRead = (uint)source.Read(buffer, 0, buffer.Length);
+						// A partial write counts as failure just like a false return.
+						if (!BackupWrite(m_handle, pBuffer, bytesRead, out bytesWritten, false, true, ref context) 
+							|| bytesRead != bytesWritten)
+						{
+							//retrieve the last error and throw it
+							throw new Win32Exception();
+						}
 					}
+					while (bytesRead != 0);
 				}
-				while (bytesRead != 0);
+				catch
+				{
+					// A failed read or write still frees the context before the error goes on.
+					BackupWrite(IntPtr.Zero, null, 0, out bytesWritten, true, true, ref context);
+					throw;
+				}
 
 				//free up context resources
 				if (!BackupWrite(IntPtr.Zero, null, 0, out bytesWritten, true, true, ref context))

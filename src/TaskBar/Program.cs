@@ -6,8 +6,9 @@ namespace Taskbar
     {
         static void Main(string[] args)
         {
-            // Any other argument count is ignored, so the process exits without doing anything.
-            if (args.Length == 1)
+            // Any other argument count, or an argument shorter than three characters, is ignored,
+            // so the process exits without doing anything.
+            if (args.Length == 1 && args[0].Length >= 3)
             {
                 string arg = args[0].ToString();
                 string type = arg.Substring(0, 1);

@@ -46,8 +46,14 @@ namespace TaskBar
                     return 0;
             }
             // Called outside the lock so native registration never blocks other callers of this
-            // method.
-            return Interop.Vconf.vconf_notify_key_changed(key, callback, userData);
+            // method. A failed registration is forgotten, so a retry registers again.
+            int result = Interop.Vconf.vconf_notify_key_changed(key, callback, userData);
+            if (result != 0)
+            {
+                lock (_locker)
+                    _registeredCallbacks[key].Remove(callback);
+            }
+            return result;
         }
     }
 }

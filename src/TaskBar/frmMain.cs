@@ -1414,15 +1414,20 @@ namespace TaskBAR
 				}
 				else
 				{
+					bool rootFound = false;
 					foreach(FileTreeNode node in tvCatalog.Nodes)
 					{
 						if(node.Text.ToLower() == catFile.basePath.ToLower())
 						{
 							AddFileToTree(node.Nodes, catFile.relPath, catFile.historyList, "");
-							// An entry whose basePath matches no root is not added to the tree.
+							rootFound = true;
 							break;
 						}
 					}
+					// An entry whose basePath matches no root goes to the unknown root with its
+					// full path, as the entries of a removed path do.
+					if(!rootFound)
+						AddFileToTree(null, catFile.basePath + Path.DirectorySeparatorChar + catFile.relPath, catFile.historyList, "");
 				}
 			}
 			HideStatusProgress();
@@ -2743,9 +2748,10 @@ namespace TaskBAR
 		private void CommandUndoBackup(string logFile, bool autoRollback)
 		{
 			int rowCount = 0;
+			StreamReader sr = null;
 			try
 			{
-				StreamReader sr = new StreamReader(logFile);
+				sr = new StreamReader(logFile);
 				// Read count row
 				string row = sr.ReadLine();
 				if(row.StartsWith("@C/"))
@@ -2896,6 +2902,8 @@ namespace TaskBAR
 			}
 			catch(Exception err)
 			{
+				if(sr != null)
+					sr.Close();
 				MessageBox.Show(this,
 					"An exception occured while undoing backup:\r\n\r\n" + err.Message,
 					"Undo error",

@@ -343,6 +343,7 @@ namespace TaskBAR.Forms
 				this.totalFiles = backupJob.PreparedFiles.Count;
 				this.UpdateControls();
 			}
+			dlg.Dispose();
 		}
 
 		private void chkEncryption_CheckedChanged(object sender, EventArgs e) {

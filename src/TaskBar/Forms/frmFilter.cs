@@ -207,6 +207,7 @@ namespace TaskBAR.Forms
             this.txtSize.TabIndex = 1;
             this.txtSize.TextAlign = System.Windows.Forms.HorizontalAlignment.Right;
             this.txtSize.TextChanged += new System.EventHandler(this.txtSize_TextChanged);
+            this.txtSize.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.txtSize_KeyPress);
             // 
             // chkSize
             // 
@@ -243,6 +244,7 @@ namespace TaskBAR.Forms
             this.txtExt.Size = new System.Drawing.Size(280, 64);
             this.txtExt.TabIndex = 0;
             this.txtExt.TextChanged += new System.EventHandler(this.txtExt_TextChanged);
+            this.txtExt.KeyPress += new System.Windows.Forms.KeyPressEventHandler(this.txtExt_KeyPress);
             // 
             // tabPage2
             // 
