@@ -555,8 +555,8 @@ namespace TaskBAR {
             useEncryption = true;
             // Behaviour arrays hold action ids in priority order, with index 0 being the highest
             // priority. Load only reorders these ids, so the set of ids is fixed here.
-            behaviourDecArray = new int[] {1,2,3,4};
-            behaviourEncArray = new int[] {1,6,5,2,3,4};
+            behaviourDecArray = new int[] {Behaviours.LoadDefaultKey, Behaviours.PromptForPassword, Behaviours.OpenFileDialog, Behaviours.ShowError};
+            behaviourEncArray = new int[] {Behaviours.LoadDefaultKey, Behaviours.UseCurrentKey, Behaviours.Plaintext, Behaviours.PromptForPassword, Behaviours.OpenFileDialog, Behaviours.ShowError};
             codePage = 850;
             enableEncryption = true; // enable encryption
 
