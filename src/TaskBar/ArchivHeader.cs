@@ -48,7 +48,7 @@ namespace TaskBAR
 		}
 
 		public bool HasKey {
-			get { return (!(this.keyType == KEY_TYPE_NONE)); }
+			get { return this.keyType != KEY_TYPE_NONE; }
 		}
 
 		public bool IsFromPassword {

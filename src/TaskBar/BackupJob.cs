@@ -259,7 +259,7 @@ namespace TaskBAR
                 // The writer was flushed just before, so no buffered text lands at the new
                 // position. The header is ASCII, so one byte per char is exact.
                 transLog.BaseStream.Seek(0, SeekOrigin.Begin);
-                foreach (char c in s.ToCharArray())
+                foreach (char c in s)
                 {
                     transLog.BaseStream.WriteByte((byte)c);
                 }

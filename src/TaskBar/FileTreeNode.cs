@@ -199,8 +199,7 @@ namespace TaskBAR
 					return "-";
 				
 				HistoryEntry entry = (HistoryEntry)historyList[historyList.Count-1];
-				DateTime d = entry.Timestamp;
-				return d.ToShortDateString() + " " + entry.Timestamp.ToLongTimeString();
+				return entry.Timestamp.ToShortDateString() + " " + entry.Timestamp.ToLongTimeString();
 			}
 		}
 

@@ -10,7 +10,7 @@ namespace Taskbar
             // so the process exits without doing anything.
             if (args.Length == 1 && args[0].Length >= 3)
             {
-                string arg = args[0].ToString();
+                string arg = args[0];
                 string type = arg.Substring(0, 1);
                 // Characters 1 and 2 are skipped unread; "@@@" stands for a space, so
                 // "1??C:\@@@a.exe" yields "C:\ a.exe".

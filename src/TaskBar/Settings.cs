@@ -826,10 +826,8 @@ namespace TaskBAR {
         /// are trimmed and split.
         /// </summary>
         private string EvaluateRelativePath(string basePath, string absoluteFilePath) {
-            string sBasePath = basePath;
-            string[] pathSplitBase = sBasePath.Trim(new char[] {Path.DirectorySeparatorChar}).Split(Path.DirectorySeparatorChar);
-            string sFilePath = absoluteFilePath;
-            string[] pathSplitFile = sFilePath.Trim(new char[] {Path.DirectorySeparatorChar}).Split(Path.DirectorySeparatorChar);
+            string[] pathSplitBase = basePath.Trim(new char[] {Path.DirectorySeparatorChar}).Split(Path.DirectorySeparatorChar);
+            string[] pathSplitFile = absoluteFilePath.Trim(new char[] {Path.DirectorySeparatorChar}).Split(Path.DirectorySeparatorChar);
             int iNestingLevel = 0;
             for (int i=0; i<Math.Min(pathSplitBase.Length, pathSplitFile.Length); i++) {
                 if (!pathSplitBase[i].ToLower().Equals(pathSplitFile[i].ToLower()))

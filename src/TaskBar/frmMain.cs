@@ -2725,8 +2725,7 @@ namespace TaskBAR
             openLogDialog.FileName = "";
             if (openLogDialog.ShowDialog() == DialogResult.OK)
             {
-				DialogResult res;
-				res = MessageBox.Show(
+				DialogResult res = MessageBox.Show(
 						this,
 						"The backup stored in this transaction logfile will be undone. The archive flag of all files contained in the backup will be set and the backup archive will be deleted.\r\n\r\n" +
 						"Do you really wish to continue?",
@@ -3257,7 +3256,7 @@ namespace TaskBAR
 			{
 				for(int j=0; j<Settings.Instance.PathList.Count; j++)
 				{
-					if(Settings.Instance.PathList[j].ToString().ToLower() == tvCatalog.SelectedNode.Text.ToLower())
+					if(Settings.Instance.PathList[j].ToLower() == tvCatalog.SelectedNode.Text.ToLower())
 					{
 						Settings.Instance.PathList.RemoveAt(j);
 						Settings.Instance.Modified = true;

@@ -150,11 +150,8 @@ namespace TaskBAR.Forms
 			{
 				if(value != pgSplash.Value)
 				{
-					if(value != pgSplash.Value)
-					{
-						pgSplash.Value = value;
-						pgSplash.Refresh();
-					}
+					pgSplash.Value = value;
+					pgSplash.Refresh();
 				}
 			}
 		}
