@@ -99,7 +99,7 @@ namespace TaskBAR
         {
             if (valid)
             {
-                List<DirAttr> removeList = new List<DirAttr>();
+                List<DirAttr> applyList = new List<DirAttr>();
 
                 // Roots are stripped, so a change of drive does not break the match.
                 originalPath = originalPath.Remove(0, Path.GetPathRoot(originalPath).Length);
@@ -125,12 +125,12 @@ namespace TaskBAR
 
                         // Existence is recorded before CreateDirectory below. Directories created
                         // by this call get their attributes without a prompt.
-                        removeList.Add(new DirAttr(s, directoryAttrList[i], Directory.Exists(s)));
+                        applyList.Add(new DirAttr(s, directoryAttrList[i], Directory.Exists(s)));
                     }
 
                     Directory.CreateDirectory(Path.Combine(root, currentPath));
 
-                    foreach (DirAttr da in removeList)
+                    foreach (DirAttr da in applyList)
                     {
                         FileInfo fi = new FileInfo(da.Dir);
 

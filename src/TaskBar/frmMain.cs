@@ -2148,17 +2148,17 @@ namespace TaskBAR
 			}
 
 			// Gather restore info
-			List<FileTreeNode> Leave = new List<FileTreeNode>();
+			List<FileTreeNode> leaves = new List<FileTreeNode>();
 			if(ftn == null)
 			{
 				// Restore all
 				foreach(FileTreeNode root in tvCatalog.Nodes)
-					FillList(root, Leave);
+					FillList(root, leaves);
 			}
 			else
 			{
 				// Restore single file or directory
-				FillList(ftn, Leave);
+				FillList(ftn, leaves);
 			}
 
 			// Ask target path and version
@@ -2179,7 +2179,7 @@ namespace TaskBAR
 			}
 			string info = ftn == null ? "everything" : ftn.IsDirectory ? "directory" : "single file";
 			info += ftn == null ? "" : " (" + name + ")";
-			int fileCount = Leave.Count;
+			int fileCount = leaves.Count;
 			string sourceDir = "";
 			if(ftn != null)
 			{
@@ -2207,7 +2207,7 @@ namespace TaskBAR
 				// Create progress window
 				Cursor = Cursors.WaitCursor;
 				lblStatus.Text = " Restoring...";
-				TaskBAR.Forms.frmProgress frmP = new TaskBAR.Forms.frmProgress(Leave.Count);
+				TaskBAR.Forms.frmProgress frmP = new TaskBAR.Forms.frmProgress(leaves.Count);
 				frmP.Text = "Restoring...";
 				frmP.Owner = this;
 				frmP.Left = Left + (Width - frmP.Width) / 2;
@@ -2216,7 +2216,7 @@ namespace TaskBAR
 
 				int nTotal = 0;
 				bool error = false;
-				foreach(FileTreeNode tmpFtn in Leave)
+				foreach(FileTreeNode tmpFtn in leaves)
 				{
 					// Files that have no entry at the requested version index are skipped and not
 					// counted.
