@@ -861,9 +861,6 @@ namespace TaskBAR {
         }
 
 
-        //
-        // Nested Types
-        //
         public enum RestoredFileDates { Original = 0, Backup = 1, Restore = 2 }
     }
 }
