@@ -1311,7 +1311,7 @@ namespace TaskBAR
 			{
 				ftn.RemoveVersion(archiveName);
 				if(ftn.HistoryList.Count == 0)
-					tvCatalog.Nodes.Remove(ftn);
+					ftn.Remove();
 			}
 		}
 
@@ -2655,7 +2655,7 @@ namespace TaskBAR
 					while(ftnRemove.Nodes.Count > 0)
 					{
 						FlattenNode(unknownNode, (FileTreeNode)ftnRemove.Nodes[0]);
-						tvCatalog.Nodes.Remove(ftnRemove.Nodes[0]);
+						ftnRemove.Nodes[0].Remove();
 						DoEvents(500);
 					}
 				}

@@ -210,6 +210,15 @@ namespace TaskBAR.Tests
 			Call(frm, "UpdateFileInCatalog", laterFile, "100.zip");
 			Call(frm, "UpdateFileInCatalog", laterFile, "200.zip");
 			Assert.Equal(2, ((FileTreeNode)Call(frm, "FileInCatalog", laterFile)).HistoryList.Count);
+
+			// A path taken out of the list is gone, and its files stand under the unknown root.
+			Settings.Instance.PathList.Remove(source);
+			Call(frm, "SynchronizePathList");
+			FileTreeNode moved = (FileTreeNode)Call(frm, "FileInCatalog", inPath);
+			Assert.True(((FileTreeNode)moved.Parent).IsUnknownRoot);
+			Assert.Equal(2, moved.HistoryList.Count);
+			foreach(TreeNode root in moved.TreeView.Nodes)
+				Assert.NotEqual(source, root.Text);
 			frm.Dispose();
 		}
 
@@ -238,6 +247,10 @@ namespace TaskBAR.Tests
 		{
 			frmMain frm = MainWithEmptyCatalogOfSource();
 			BackupJob first = Backup(new Key(), false);
+			string[] firstFiles = SourceFiles();
+			// A file that only the second backup holds.
+			string added = Path.Combine(source, "sub", "new.txt");
+			File.WriteAllText(added, "new");
 			BackupJob second = Backup(new Key(), false);
 			foreach(BackupJob job in new[] { first, second })
 				foreach(BackupFileInfo bfi in job.PreparedFiles)
@@ -247,7 +260,8 @@ namespace TaskBAR.Tests
 
 			Assert.False(File.Exists(Archive(second)));
 			Assert.True(File.Exists(Archive(first)));
-			foreach(string file in SourceFiles())
+			Assert.Null(Call(frm, "FileInCatalog", new FileInfo(added)));
+			foreach(string file in firstFiles)
 			{
 				FileTreeNode node = (FileTreeNode)Call(frm, "FileInCatalog", new FileInfo(file));
 				Assert.Single(node.HistoryList);
