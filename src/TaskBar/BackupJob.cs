@@ -124,146 +124,157 @@ namespace TaskBAR
             string transFile = new HistoryEntry(outputFile).Timestamp.ToString("yyyy-MM-dd HH-mm-ss") + ".btl";
             transactionLog = Path.Combine(logName, transFile);
             StreamWriter transLog = new StreamWriter(transactionLog, false);
-            // The count is zero-padded to 10 digits so a cancelled run can overwrite it in place.
-            // For example, 42 files gives "@C/0000000042".
-            transLog.WriteLine("@C/{0:d10}", preparedFiles.Count);
-            transLog.WriteLine("@H/TaskBAR backup transaction log");
-            transLog.WriteLine("@V/1");
-            transLog.WriteLine("@A/" + Path.Combine(outputPath, outputFile));
-            transLog.Flush();
-
-            int includedCount = 0;
-
-            foreach (BackupFileInfo bfi in preparedFiles)
+            try
             {
-                bool retry;
+                // The count is zero-padded to 10 digits so a cancelled run can overwrite it in place.
+                // For example, 42 files gives "@C/0000000042".
+                transLog.WriteLine("@C/{0:d10}", preparedFiles.Count);
+                transLog.WriteLine("@H/TaskBAR backup transaction log");
+                transLog.WriteLine("@V/1");
+                transLog.WriteLine("@A/" + Path.Combine(outputPath, outputFile));
+                transLog.Flush();
 
-                if (bfi.Include)
+                int includedCount = 0;
+
+                foreach (BackupFileInfo bfi in preparedFiles)
                 {
-                    includedCount++;
+                    bool retry;
 
-                    // Written and flushed before compressing, so the log names the file even if
-                    // the run stops while it is being added.
-                    transLog.WriteLine("@F/" + bfi.FI.FullName);
-                    transLog.Flush();
-
-                    do
+                    if (bfi.Include)
                     {
-                        retry = false;
-                        try
-                        {
-                            compressor.AddFile(bfi.FI);
+                        includedCount++;
 
-                            bfi.ArchiveName = outputFile;
-                            lgr.Write(LogClass.Info, bfi.FI.FullName + " - (added)");
-                        }
-                        catch (ArchiveSizeException)
-                        {
-                            // The full archive is closed, a new archive is started, and the same
-                            // file is tried again in the new one.
-                            lgr.Write(LogClass.Info, "Maximum archive size reached, closing archive...");
+                        // Written and flushed before compressing, so the log names the file even if
+                        // the run stops while it is being added.
+                        transLog.WriteLine("@F/" + bfi.FI.FullName);
+                        transLog.Flush();
 
-                            compressor.Save();
+                        do
+                        {
+                            retry = false;
+                            try
+                            {
+                                compressor.AddFile(bfi.FI);
+
+                                bfi.ArchiveName = outputFile;
+                                lgr.Write(LogClass.Info, bfi.FI.FullName + " - (added)");
+                            }
+                            catch (ArchiveSizeException)
+                            {
+                                // The full archive is closed, a new archive is started, and the same
+                                // file is tried again in the new one.
+                                lgr.Write(LogClass.Info, "Maximum archive size reached, closing archive...");
+
+                                compressor.Save();
                             
-                            outputFile = CreateOutputFileName();
+                                outputFile = CreateOutputFileName();
                             
-                            lgr.Write(LogClass.Info, "Creating new archive " + outputPath + outputFile);
-                            compressor = new Compressor(outputPath + outputFile, (encryption) ? key : null);
-                            archiveNames.Add(outputPath + outputFile);
-                            retry = true;
-                        }
-                        catch (UnauthorizedAccessException)
-                        {
-                            bfi.Failed = true;
-                            failedFiles.Add(bfi);
-                            lgr.Write(LogClass.Error, bfi.FI.FullName + " - (access denied)");
-                        }
-                        catch (UnknownBackupException)
-                        {
-                            bfi.Failed = true;
-                            failedFiles.Add(bfi);
-                            lgr.Write(LogClass.Error, bfi.FI.FullName + " - (unknown exception)");
-                        }
-                        catch (Win32Exception)
-                        {
-                            // occures e.g. if you try to access \\server\share where server is offline
-                            bfi.Failed = true;
-                            failedFiles.Add(bfi);
-                            lgr.Write(LogClass.Error, bfi.FI.FullName + " - (Win32 exception)");
-                        }
-                    } while (retry);
+                                lgr.Write(LogClass.Info, "Creating new archive " + outputPath + outputFile);
+                                compressor = new Compressor(outputPath + outputFile, (encryption) ? key : null);
+                                archiveNames.Add(outputPath + outputFile);
+                                retry = true;
+                            }
+                            catch (UnauthorizedAccessException)
+                            {
+                                bfi.Failed = true;
+                                failedFiles.Add(bfi);
+                                lgr.Write(LogClass.Error, bfi.FI.FullName + " - (access denied)");
+                            }
+                            catch (UnknownBackupException)
+                            {
+                                bfi.Failed = true;
+                                failedFiles.Add(bfi);
+                                lgr.Write(LogClass.Error, bfi.FI.FullName + " - (unknown exception)");
+                            }
+                            catch (Win32Exception)
+                            {
+                                // occures e.g. if you try to access \\server\share where server is offline
+                                bfi.Failed = true;
+                                failedFiles.Add(bfi);
+                                lgr.Write(LogClass.Error, bfi.FI.FullName + " - (Win32 exception)");
+                            }
+                        } while (retry);
 
-                    // The archive flag is cleared only for files added successfully. If clearing
-                    // fails, it is logged and the file still counts as backed up.
-                    if (!leaveArchiveBit && !bfi.Failed)
-                    {
-                        try
+                        // The archive flag is cleared only for files added successfully. If clearing
+                        // fails, it is logged and the file still counts as backed up.
+                        if (!leaveArchiveBit && !bfi.Failed)
                         {
-                            File.SetAttributes(bfi.FI.FullName, bfi.FI.Attributes & ~FileAttributes.Archive);
-                        }
-                        catch (UnauthorizedAccessException)
-                        {
-                            lgr.Write(LogClass.Error, bfi.FI.FullName + " - (access denied, reset archive flag)");
+                            try
+                            {
+                                File.SetAttributes(bfi.FI.FullName, bfi.FI.Attributes & ~FileAttributes.Archive);
+                            }
+                            catch (UnauthorizedAccessException)
+                            {
+                                lgr.Write(LogClass.Error, bfi.FI.FullName + " - (access denied, reset archive flag)");
+                            }
                         }
                     }
+                    else
+                        lgr.Write(LogClass.Warning, bfi.FI.FullName + " - (skipped)");
+
+                    frm.Increment();
+                    // Lets the progress form repaint and register a Cancel click. Cancellation is
+                    // checked between files only.
+                    Application.DoEvents();
+                    if (frm.Cancel) break;
+
+                }
+
+                // Runs on cancel as well, so the archive holding the files added so far is written.
+                compressor.Save();
+
+                if (!frm.Cancel)
+                {
+                    string destPath = target.GetTargetPath();
+                    if ((destPath != "") && (target.tempPath != "") && (target.tempPath != destPath))
+                    {
+                        lgr.Write(LogClass.Info, "Moving archives from temporary to destination path...");
+                        List<string> newArchiveNames = new List<string>();
+                        foreach (string arch in archiveNames)
+                        {
+                            newArchiveNames.Add(Path.Combine(destPath, Path.GetFileName(arch)));
+                            File.Move(arch, Path.Combine(destPath, Path.GetFileName(arch)));
+                        }
+                        // From here on archiveNames points at the moved files, so VerifyBackups reads
+                        // the destination copies.
+                        archiveNames = newArchiveNames;
+                        lgr.Write(LogClass.Info, "Done.");
+                    }
+            
+                    // remove files that failed backup from the transaction log 
+                    foreach (BackupFileInfo bfi in failedFiles)
+                    {
+                        preparedFiles.Remove(bfi);
+                    }
+
+                    transLog.WriteLine("@S/ok");
+                    transLog.Flush();
                 }
                 else
-                    lgr.Write(LogClass.Warning, bfi.FI.FullName + " - (skipped)");
-
-                frm.Increment();
-                // Lets the progress form repaint and register a Cancel click. Cancellation is
-                // checked between files only.
-                Application.DoEvents();
-                if (frm.Cancel) break;
-
-            }
-
-            // Runs on cancel as well, so the archive holding the files added so far is written.
-            compressor.Save();
-
-            if (!frm.Cancel)
-            {
-                string destPath = target.GetTargetPath();
-                if ((destPath != "") && (target.tempPath != "") && (target.tempPath != destPath))
                 {
-                    lgr.Write(LogClass.Info, "Moving archives from temporary to destination path...");
-                    List<string> newArchiveNames = new List<string>();
-                    foreach (string arch in archiveNames)
+                    transLog.WriteLine("@S/cancelled");
+                    transLog.Flush();
+
+                    // Same 13-character length as the original header, so the rest of the log is left
+                    // intact. Example: cancelled after 7 of 42 files gives "@C/0000000007".
+                    string s = string.Format("@C/{0:d10}", includedCount);
+                    // The writer was flushed just before, so no buffered text lands at the new
+                    // position. The header is ASCII, so one byte per char is exact.
+                    transLog.BaseStream.Seek(0, SeekOrigin.Begin);
+                    foreach (char c in s)
                     {
-                        newArchiveNames.Add(Path.Combine(destPath, Path.GetFileName(arch)));
-                        File.Move(arch, Path.Combine(destPath, Path.GetFileName(arch)));
+                        transLog.BaseStream.WriteByte((byte)c);
                     }
-                    // From here on archiveNames points at the moved files, so VerifyBackups reads
-                    // the destination copies.
-                    archiveNames = newArchiveNames;
-                    lgr.Write(LogClass.Info, "Done.");
+                    transLog.BaseStream.Flush();
                 }
-            
-                // remove files that failed backup from the transaction log 
-                foreach (BackupFileInfo bfi in failedFiles)
-                {
-                    preparedFiles.Remove(bfi);
-                }
-
-                transLog.WriteLine("@S/ok");
-                transLog.Flush();
             }
-            else
+            catch
             {
-                transLog.WriteLine("@S/cancelled");
-                transLog.Flush();
-
-                // Same 13-character length as the original header, so the rest of the log is left
-                // intact. Example: cancelled after 7 of 42 files gives "@C/0000000007".
-                string s = string.Format("@C/{0:d10}", includedCount);
-                // The writer was flushed just before, so no buffered text lands at the new
-                // position. The header is ASCII, so one byte per char is exact.
-                transLog.BaseStream.Seek(0, SeekOrigin.Begin);
-                foreach (char c in s)
-                {
-                    transLog.BaseStream.WriteByte((byte)c);
-                }
-                transLog.BaseStream.Flush();
+                // A failure that the loop does not handle, or a failed move, still closes the
+                // transaction log and the archive before it goes on.
+                transLog.Close();
+                compressor.Save();
+                throw;
             }
 
             transLog.Close();

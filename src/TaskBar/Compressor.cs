@@ -112,13 +112,21 @@ namespace TaskBAR
 		/// </summary>
 		public void Save()
 		{
-			// Close the file
-			outputStream.Close();
-			// The zip stream is closed first so its trailing data is written before the encryption
-			// stream is closed.
-			if (encStream != null)
+			try
 			{
-				encStream.Close();
+				// Close the file
+				outputStream.Close();
+				// The zip stream is closed first so its trailing data is written before the encryption
+				// stream is closed.
+				if (encStream != null)
+				{
+					encStream.Close();
+				}
+			}
+			finally
+			{
+				// A failed write, such as on a full disk, still releases the archive file.
+				fileStream.Close();
 			}
 		}
 	}

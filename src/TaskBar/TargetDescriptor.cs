@@ -44,19 +44,23 @@ namespace TaskBAR
 
 		public string GetDriveByName(string name)
 		{
-			ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * From Win32_LogicalDisk ");
-			ManagementObjectCollection logical_Disks = searcher.Get();
-
-			foreach (ManagementObject disk in logical_Disks)
+			using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * From Win32_LogicalDisk "))
+			using (ManagementObjectCollection logical_Disks = searcher.Get())
 			{
-				// Labels are compared case-insensitively and the first match wins. An empty string
-				// means no match, so name must not be null.
-				if(disk["VolumeName"]!=null && disk["VolumeName"].ToString().ToLower() == name.ToLower())
+				foreach (ManagementObject disk in logical_Disks)
 				{
-					if(disk["Name"]!=null)
-						return disk["Name"].ToString() + Path.DirectorySeparatorChar;
-					else
-						return "";
+					using (disk)
+					{
+						// Labels are compared case-insensitively and the first match wins. An empty string
+						// means no match, so name must not be null.
+						if(disk["VolumeName"]!=null && disk["VolumeName"].ToString().ToLower() == name.ToLower())
+						{
+							if(disk["Name"]!=null)
+								return disk["Name"].ToString() + Path.DirectorySeparatorChar;
+							else
+								return "";
+						}
+					}
 				}
 			}
 			return "";

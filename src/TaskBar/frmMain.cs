@@ -1087,10 +1087,26 @@ namespace TaskBAR
 					frmP.Show();
 
 					// Start backup
-					currentBackupJob.Save(frmP, frmBu.Encryption);
+					bool failed = false;
+					try
+					{
+						currentBackupJob.Save(frmP, frmBu.Encryption);
+					}
+					catch(Exception err)
+					{
+						// A failure that Save does not handle, such as a full target, is shown and
+						// then rolled back like a cancel.
+						failed = true;
+						log.Write(LogClass.Error, "Backup failed: " + err.Message);
+						MessageBox.Show(this,
+							"An exception occurred while backing up:\r\n\r\n" + err.Message,
+							"Backup error",
+							MessageBoxButtons.OK,
+							MessageBoxIcon.Error);
+					}
 
-					// Rebuild catalog if job was not canceled
-					if(!frmP.Cancel)
+					// Rebuild catalog if job was neither canceled nor failed
+					if(!frmP.Cancel && !failed)
 					{
                         // Display list of files that could not be backed up
                         if (currentBackupJob.FailedFiles.Count > 0)

@@ -1,5 +1,6 @@
 // Stand-in for the framework's WMI classes (System.Management), whose Get() Mono does not implement.
 // It answers the one query the program makes, Win32_LogicalDisk, from this machine's mounted drives.
+// It holds nothing to release, so Dispose does nothing.
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
@@ -9,7 +10,7 @@ namespace System.Management
 	/// <summary>
 	/// Runs a WMI query; only the class Win32_LogicalDisk is answered.
 	/// </summary>
-	public class ManagementObjectSearcher
+	public class ManagementObjectSearcher : IDisposable
 	{
 		private string queryString;
 
@@ -36,12 +37,16 @@ namespace System.Management
 			}
 			return new ManagementObjectCollection(disks);
 		}
+
+		public void Dispose()
+		{
+		}
 	}
 
 	/// <summary>
 	/// The objects a query returned.
 	/// </summary>
-	public class ManagementObjectCollection : IEnumerable
+	public class ManagementObjectCollection : IEnumerable, IDisposable
 	{
 		private List<ManagementObject> objects;
 
@@ -54,12 +59,16 @@ namespace System.Management
 		{
 			return objects.GetEnumerator();
 		}
+
+		public void Dispose()
+		{
+		}
 	}
 
 	/// <summary>
 	/// One WMI object; its properties are read by name, and a missing one reads as null.
 	/// </summary>
-	public class ManagementObject
+	public class ManagementObject : IDisposable
 	{
 		internal Dictionary<string, object> Properties = new Dictionary<string, object>();
 
@@ -71,6 +80,10 @@ namespace System.Management
 				Properties.TryGetValue(propertyName, out value);
 				return value;
 			}
+		}
+
+		public void Dispose()
+		{
 		}
 	}
 }
