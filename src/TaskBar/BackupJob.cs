@@ -271,13 +271,14 @@ namespace TaskBAR
             catch
             {
                 // A failure that the loop does not handle, or a failed move, still closes the
-                // transaction log and the archive before it goes on.
-                transLog.Close();
+                // archive before it goes on.
                 compressor.Save();
                 throw;
             }
-
-            transLog.Close();
+            finally
+            {
+                transLog.Close();
+            }
         }
 
         public List<BackupFileInfo> PreparedFiles
