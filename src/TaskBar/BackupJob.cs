@@ -235,6 +235,9 @@ namespace TaskBAR
                             newArchiveNames.Add(Path.Combine(destPath, Path.GetFileName(arch)));
                             File.Move(arch, Path.Combine(destPath, Path.GetFileName(arch)));
                         }
+                        // The log names the first archive where it now lies, so an undo deletes it
+                        // there.
+                        transLog.WriteLine("@A/" + newArchiveNames[0]);
                         // From here on archiveNames points at the moved files, so VerifyBackups reads
                         // the destination copies.
                         archiveNames = newArchiveNames;

@@ -251,6 +251,9 @@ namespace TaskBAR.Tests
 			// A file that only the second backup holds.
 			string added = Path.Combine(source, "sub", "new.txt");
 			File.WriteAllText(added, "new");
+			// The second backup goes through a temporary folder, and undo deletes it on the target.
+			Settings.Instance.Target.tempPath = Path.Combine(dir, "tmp");
+			Directory.CreateDirectory(Settings.Instance.Target.tempPath);
 			BackupJob second = Backup(new Key(), false);
 			foreach(BackupJob job in new[] { first, second })
 				foreach(BackupFileInfo bfi in job.PreparedFiles)
