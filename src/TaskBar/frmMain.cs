@@ -1345,7 +1345,8 @@ namespace TaskBAR
 				// Create base paths
 				foreach(FileTreeNode node in tvCatalog.Nodes)
 				{
-					if(fileInfo.DirectoryName.ToLower().StartsWith(node.Text.ToLower()))
+					// The separator stops a root such as "C:\data" from taking "C:\data2\x.txt".
+					if(fileInfo.FullName.ToLower().StartsWith(node.Text.ToLower() + Path.DirectorySeparatorChar))
 					{
 						// The +1 removes the separator after the root. Example: "C:\data\a\b.txt"
 						// with root "C:\data" gives "a\b.txt".
@@ -1896,7 +1897,7 @@ namespace TaskBAR
 						CatalogFile cf = new CatalogFile();
 						bool baseFound = false;
 						foreach(string basePath in Settings.Instance.PathList)
-							if(file.ToLower().StartsWith(basePath.ToLower()))
+							if(file.ToLower().StartsWith(basePath.ToLower() + Path.DirectorySeparatorChar))
 							{
 								cf.basePath = basePath;
 								cf.relPath = file.Remove(0, basePath.Length).TrimStart(new char[1] {Path.DirectorySeparatorChar});
@@ -2612,7 +2613,7 @@ namespace TaskBAR
 						// Iterate through nodes in unknown folder
 						foreach(FileTreeNode tmpFTN in unknownNode.Nodes)
 						{
-							if(tmpFTN.Text.ToLower().StartsWith(settingPath.ToLower()))
+							if(tmpFTN.Text.ToLower().StartsWith(settingPath.ToLower() + Path.DirectorySeparatorChar))
 							{
 								// Found matching node, move it to the new root
 								string relPath = tmpFTN.Text.Remove(0, settingPath.Length).TrimStart(new char[1] { Path.DirectorySeparatorChar });

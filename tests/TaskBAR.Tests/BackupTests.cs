@@ -178,7 +178,7 @@ namespace TaskBAR.Tests
 		{
 			// One file below the configured path and one outside it, which goes to the unknown root.
 			FileInfo inPath = new FileInfo(Path.Combine(source, "sub", "b.bin"));
-			string outsideFile = Path.Combine(dir, "single.txt");
+			string outsideFile = source + "2.txt";
 			File.WriteAllText(outsideFile, "single");
 			FileInfo outside = new FileInfo(outsideFile);
 			frmMain frm = MainWithEmptyCatalogOfSource();
@@ -200,8 +200,9 @@ namespace TaskBAR.Tests
 			}
 			Assert.Equal(2, File.ReadAllLines(Settings.Instance.CatalogName).Length);
 
-			// A path added now stands behind the unknown root, and its files are still found.
-			string later = Path.Combine(dir, "later");
+			// A path added now stands behind the unknown root, and its files are still found under
+			// it. Its name starts like the first path's, and the outside file's name like its own.
+			string later = source + "2";
 			Directory.CreateDirectory(later);
 			File.WriteAllText(Path.Combine(later, "c.txt"), "later");
 			FileInfo laterFile = new FileInfo(Path.Combine(later, "c.txt"));
@@ -209,7 +210,10 @@ namespace TaskBAR.Tests
 			Call(frm, "SynchronizePathList");
 			Call(frm, "UpdateFileInCatalog", laterFile, "100.zip");
 			Call(frm, "UpdateFileInCatalog", laterFile, "200.zip");
-			Assert.Equal(2, ((FileTreeNode)Call(frm, "FileInCatalog", laterFile)).HistoryList.Count);
+			FileTreeNode laterNode = (FileTreeNode)Call(frm, "FileInCatalog", laterFile);
+			Assert.Equal(2, laterNode.HistoryList.Count);
+			Assert.Equal(later, laterNode.Parent.Text);
+			Assert.True(((FileTreeNode)((FileTreeNode)Call(frm, "FileInCatalog", outside)).Parent).IsUnknownRoot);
 
 			// A path taken out of the list is gone, and its files stand under the unknown root.
 			Settings.Instance.PathList.Remove(source);
@@ -219,6 +223,26 @@ namespace TaskBAR.Tests
 			Assert.Equal(2, moved.HistoryList.Count);
 			foreach(TreeNode root in moved.TreeView.Nodes)
 				Assert.NotEqual(source, root.Text);
+			frm.Dispose();
+		}
+
+		[Fact]
+		public void RebuildPutsAnArchivedFileUnderItsOwnPath()
+		{
+			// A second path whose name starts like the first one's.
+			string sibling = source + "2";
+			Directory.CreateDirectory(sibling);
+			FileInfo file = new FileInfo(Path.Combine(sibling, "c.txt"));
+			File.WriteAllText(file.FullName, "sibling");
+			frmMain frm = MainWithEmptyCatalogOfSource();
+			Settings.Instance.PathList.Add(sibling);
+			BackupJob job = new BackupJob(Settings.Instance.Target, false, new Key(), true);
+			job.PrepareFile(file);
+			job.Save(new frmProgress(1), false);
+
+			Call(frm, "CommandRebuildCatalog");
+
+			Assert.Equal(sibling, ((FileTreeNode)Call(frm, "FileInCatalog", file)).Parent.Text);
 			frm.Dispose();
 		}
 
