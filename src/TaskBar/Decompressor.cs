@@ -1,6 +1,7 @@
 using System;
 using System.ComponentModel;
 using System.IO;
+using System.Security.Cryptography;
 using ICSharpCode.SharpZipLib.Zip;
 
 namespace TaskBAR
@@ -36,24 +37,30 @@ namespace TaskBAR
 			try
 			{
 				behave.CheckHeader();
+				if (behave.IsEncrypted)
+				{
+					// The zip is read from memStream, so behave.Stream is no longer needed after this.
+					DecryptedMemoryStream memStream = new DecryptedMemoryStream(behave.Stream);
+					behave.Stream.Close();
+					zipFile = new ZipFile(memStream);
+				}
+				else
+				{
+					// Create file handler
+					zipFile = new ZipFile(fileStream);
+				}
+			}
+			catch (CryptographicException e)
+			{
+				// A damaged encrypted archive, such as a cut one, is reported like a damaged zip.
+				fileStream.Close();
+				throw new ZipException(e.Message);
 			}
 			catch
 			{
 				// No Decompressor is returned to close the archive, so it is closed here.
 				fileStream.Close();
 				throw;
-			}
-			if (behave.IsEncrypted)
-			{
-				// The zip is read from memStream, so behave.Stream is no longer needed after this.
-				DecryptedMemoryStream memStream = new DecryptedMemoryStream(behave.Stream);
-				behave.Stream.Close();
-				zipFile = new ZipFile(memStream);
-			}
-			else
-			{
-				// Create file handler
-				zipFile = new ZipFile(fileStream);
 			}
 			// Get the taskbar version which is stored in the archivs comment
 			string[] commentParts = zipFile.ZipFileComment.Split(',');

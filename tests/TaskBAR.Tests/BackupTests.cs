@@ -152,6 +152,14 @@ namespace TaskBAR.Tests
 			Decompressor decompressor = new Decompressor(Archive(job), null, true);
 			Assert.False(decompressor.Verify());
 			decompressor.Close();
+
+			// A cut encrypted archive is reported as a damaged zip, which verify and restore expect.
+			Key key = new Key();
+			key.LoadFromPassword("secret");
+			BackupJob encrypted = Backup(key, true);
+			using(FileStream fs = new FileStream(Archive(encrypted), FileMode.Open))
+				fs.SetLength(fs.Length - 5);
+			Assert.Throws<ICSharpCode.SharpZipLib.Zip.ZipException>(() => new Decompressor(Archive(encrypted), key, true));
 		}
 
 		private static object Call(frmMain frm, string method, params object[] args)
