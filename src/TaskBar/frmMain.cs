@@ -1872,7 +1872,7 @@ namespace TaskBAR
 					SetControlsEnabled(true);
 					return;
                 }
-                catch (ICSharpCode.SharpZipLib.Zip.ZipException zex)
+                catch (ICSharpCode.SharpZipLib.SharpZipBaseException zex)
 				{
                     log.Write(LogClass.Error, f.FullName + " - (invalid ZIP) - " + zex.Message);
 					MessageBox.Show(this, "The file " + f.Name + " is not a valid ZIP archive. Continuing with other archives." +
