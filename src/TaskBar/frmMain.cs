@@ -1301,7 +1301,7 @@ namespace TaskBAR
 			if(fi.Extension != "" && (";" + Settings.Instance.ExcludedExtensions).IndexOf(";" + fi.Extension.Remove(0,1).ToLower() + ";") != -1)
 				return false;
 			// Check file size
-			if(Settings.Instance.FilterSize && fi.Length > Settings.Instance.MaxAllowedSize * 1024 * 1024)
+			if(Settings.Instance.FilterSize && fi.Length > (long)Settings.Instance.MaxAllowedSize * 1024 * 1024)
 				return false;
 			// Check attributes
 			if((fi.Attributes & System.IO.FileAttributes.Hidden) != 0 && !Settings.Instance.HiddenFiles)

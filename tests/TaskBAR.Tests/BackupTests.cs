@@ -265,12 +265,16 @@ namespace TaskBAR.Tests
 			Settings.Instance.ExcludedExtensions = "log;bin;";
 			Settings.Instance.ExcludedFiles.Clear();
 			Settings.Instance.ExcludedFiles.Add(Path.Combine(source, "A.TXT"));
+			// A size limit of 2048 MB or more still keeps small files.
+			Settings.Instance.FilterSize = true;
+			Settings.Instance.MaxAllowedSize = 2048;
 
 			Assert.False((bool)Call(frm, "CheckFilter", new FileInfo(Path.Combine(source, "sub", "b.bin"))));
 			Assert.False((bool)Call(frm, "CheckFilter", new FileInfo(Path.Combine(source, "a.txt"))));
 			Assert.True((bool)Call(frm, "CheckFilter", new FileInfo(kept)));
 			Settings.Instance.ExcludedExtensions = "";
 			Settings.Instance.ExcludedFiles.Clear();
+			Settings.Instance.FilterSize = false;
 			frm.Dispose();
 		}
 
