@@ -3246,7 +3246,7 @@ namespace TaskBAR
 						tvCatalog.Focus();
 						return;
 					}
-					else if(rootNode.Text.ToLower().StartsWith(newPath) || newPath.StartsWith(rootNode.Text.ToLower()))
+					else if((rootNode.Text.ToLower() + Path.DirectorySeparatorChar).StartsWith(newPath + Path.DirectorySeparatorChar) || (newPath + Path.DirectorySeparatorChar).StartsWith(rootNode.Text.ToLower() + Path.DirectorySeparatorChar))
 					{
 						MessageBox.Show(
 							this,
